@@ -161,11 +161,10 @@ public class AssetManager : MonoBehaviour {
     }
 		
     /// <summary>
-    /// Yields at most one frame; if the manifest is still loading after that frame, the caller goes
-    /// on with init still false.
+    /// Yields frame by frame until the manifest has loaded and init is true.
     /// </summary>
     public IEnumerator WaitInit(){
-        if (!init) {
+        while (!init) {
             yield return 0;
         }
     }
@@ -328,7 +327,7 @@ public class AssetManager : MonoBehaviour {
 	}
 
     public UnityEngine.Object LoadAssetSpriteSync(string resPath){
-		UnityEngine.Object test = null;
+		UnityEngine.Object test = Resources.Load<Sprite>(resPath);
 		return test;
 	}
 	

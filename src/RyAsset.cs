@@ -24,7 +24,7 @@ public class RyAsset {
         get; set;
     }
     public bool AllowDelete {
-        get; set;
+        get { return allowDelete; } set { allowDelete = value; }
     }
 		
     private WWW www;

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// Added to ClientProxy's GameObject once the version and file list are loaded.
+public class ExternalInterface : MonoBehaviour {
+}
