@@ -4,14 +4,9 @@ namespace RyClient {
     /// in this part of the client.
     /// </summary>
     public class NetClient {
-        private static NetClient mInstance;
-
         public static NetClient Instance {
             get {
-                if (mInstance == null) {
-                    mInstance = new NetClient();
-                }
-                return mInstance;
+                return Singleton<NetClient>.GetInstance();
             }
         }
 
