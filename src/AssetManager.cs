@@ -58,13 +58,15 @@ public class AssetManager : MonoBehaviour {
 		string versionFile = "version.txt";
 		if (Singleton<AssetPath>.GetInstance().LocalFileExistEx(versionFile)) {
 			string localPath = string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().localPath, versionFile);
-			// The WWW text is read without yielding, so this relies on the request having finished
-			// by the time text is read.
+			// The WWW text is read without yielding, so each request is waited for until it is done
+			// (a streaming-assets request may still be running) before its text or bytes are read.
 			WWW localWww = new WWW (localPath);
+			while (!localWww.isDone) { }
 			string localVersionStr = localWww.text;
 			Debug.Log ("localVersionStr: " + localVersionStr);
 			string streamPath = string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().streamingAssetsPath, versionFile);
 			WWW streamWww = new WWW (streamPath);
+			while (!streamWww.isDone) { }
 			string streamVersionStr = streamWww.text;
 			Debug.Log ("streamVersionStr: " + streamVersionStr);
 			// Versions are expected as three dot-separated integers; fewer parts or a non-number
@@ -94,10 +96,12 @@ public class AssetManager : MonoBehaviour {
 			if (result) {
 				string localFilePath = string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().localPath, "files.txt");
 				WWW localFileWww = new WWW (localFilePath);
+				while (!localFileWww.isDone) { }
 				string localFileListStr = localFileWww.text;
 
 				string streamFilePath = string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().streamingAssetsPath, "files.txt");
 				WWW streamFileWww = new WWW (streamFilePath);
+				while (!streamFileWww.isDone) { }
 				string streamFileListStr = streamFileWww.text;
 
 				string[] localFileList = localFileListStr.Split ('\n');
@@ -136,7 +140,9 @@ public class AssetManager : MonoBehaviour {
 							string filePath = string.Format ("{0}{1}", Application.persistentDataPath + "/", fileName);
 							string fileStr = string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().streamingAssetsPath, fileName);
 							WWW www = new WWW (fileStr);
+							while (!www.isDone) { }
 							WriteFile (filePath, new LuaByteBuffer (www.bytes));
+							www.Dispose();
 						}
 					} 
 				} 
@@ -145,10 +151,12 @@ public class AssetManager : MonoBehaviour {
 				// version only moves forward once the content has been copied.
 				string versionFilePath = string.Format ("{0}{1}", Application.persistentDataPath + "/", "version.txt");
 				WWW versionWWW = new WWW(string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().streamingAssetsPath, "version.txt"));
+				while (!versionWWW.isDone) { }
 				WriteFile (versionFilePath, new LuaByteBuffer (versionWWW.bytes));
 
 				string fileListPath = string.Format ("{0}{1}", Application.persistentDataPath + "/", "files.txt");
 				WWW fileListWWW = new WWW(string.Format ("{0}{1}", Singleton<AssetPath>.GetInstance ().streamingAssetsPath, "files.txt"));
+				while (!fileListWWW.isDone) { }
 				WriteFile (fileListPath, new LuaByteBuffer (fileListWWW.bytes));
 			}
 		} 
@@ -284,10 +292,13 @@ public class AssetManager : MonoBehaviour {
             if(left.assetType > right.assetType) {
                 return -1;
             }
+            if(left.assetType < right.assetType) {
+                return 1;
+            }
             if(left.PRI > right.PRI) {
                 return -1;
             }
-            return 1;
+            return left.PRI < right.PRI ? 1 : 0;
         });
         RyAsset next = mAssetsWating[0];
         mAssetsWating.RemoveAt(0);

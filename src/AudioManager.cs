@@ -198,12 +198,11 @@ public class AudioManager : MonoBehaviour{
         batchAsset.LoadAll();
         RyAsset asset = batchAsset.GetAsset(0);
 		
-		
+		mLoadingAudio.Remove(audioName);
         // Only the first asset name in the bundle is used, and it must be a prefab with an
         // AudioSource.
         GameObject obj = asset.AssetBundle.LoadAsset(asset.AssetBundle.GetAllAssetNames ()[0]) as GameObject;
         
-		mLoadingAudio.Remove(audioName);
 		if(obj == null){
 			yield break;
 		}
@@ -226,19 +225,21 @@ public class AudioManager : MonoBehaviour{
 		
 		if(mWaitPlayAudio.Contains(audioSource.name)){
 			mWaitPlayAudio.Remove(audioSource.name);
-			audioSource.Play();
+			if(enableAudio){
+				audioSource.Play();
+			}
 		}
 		
 		if(string.Equals(audioSource.name, mSingleAudioName)){
 			mSingleAudioSource = audioSource;
-			if(!mSingleAudioSource.isPlaying){
+			if(enableAudio && !mSingleAudioSource.isPlaying){
 				mSingleAudioSource.Play();
 			}
 		}
 		
 		if(string.Equals(audioSource.name, mBackAudioName)){
 			mBackAudioSource = audioSource;
-			if(!mBackAudioSource.isPlaying){
+			if(enableAudio && !mBackAudioSource.isPlaying){
 				mBackAudioSource.Play();
 			}
 		}

@@ -13,9 +13,9 @@ public class BatchAsset {
     public static BatchAsset CreateBatch(List<string> paths, AssetPathType pathType, BatchComplete completeFun, AssetType assetType = AssetType.Default) {
         BatchAsset asset = new BatchAsset();
         for (int i = 0; i < paths.Count; i++) {
-            // CheckComplete may fire right away here for assets already loaded, before the later
-            // paths are added, which is why isDone is checked again on every callback.
-            RyAsset ryAsset = AssetManager.instance.LoadAsset (paths[i], pathType, asset.CheckComplete, assetType);
+            // CheckComplete is hooked only on members still loading; a batch whose members are all
+            // loaded completes once below, after every path is added and completeFun is attached.
+            RyAsset ryAsset = AssetManager.instance.LoadAsset (paths[i], pathType, null, assetType);
             if (ryAsset == null) {
                 continue;
             }
@@ -23,8 +23,14 @@ public class BatchAsset {
             // One reference per batch member keeps the bundle from being destroyed by its delayed
             // cleanup while the batch still needs it.
             ryAsset.RefCount++;
+            if (!ryAsset.IsDone) {
+                ryAsset.completeHandler += asset.CheckComplete;
+            }
         }
         asset.completeHandler += completeFun;
+        if (asset.isDone) {
+            asset.CheckComplete(null);
+        }
         return asset;
     }
 

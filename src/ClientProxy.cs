@@ -49,6 +49,7 @@ public class ClientProxy : MonoBehaviour {
         WWW www = new WWW(path);
         yield return www;
         AssetManager.instance.versionStr = www.text;
+        www.Dispose();
         versionOk = true;
     }
 
@@ -58,6 +59,7 @@ public class ClientProxy : MonoBehaviour {
         WWW www = new WWW(path);
         yield return www;
         AssetManager.instance.fileListStr = www.text;
+        www.Dispose();
         fileOk = true;
     }
 

@@ -68,6 +68,8 @@ public class RyAsset {
         }
         set {
             refCount = value;
+            // Letting go of the last reference after the delay starts the unload that it held back.
+            DestoryAssets();
         }
     }
     private bool unloadAll = false;
@@ -93,10 +95,11 @@ public class RyAsset {
 
     public IEnumerator BeginLoad(){
         // Reloading the same instance unloads the previous bundle but keeps the objects already
-        // taken from it.
+        // taken from it; LoadAll then reads the new bundle.
         if (www != null) {
             UnLoad (false);
-            www = null;
+            Dispose();
+            loaded = false;
         }
         string path = string.Empty;
         // Run assets prefer the copy in local storage, so copied or updated bundles override the
@@ -156,6 +159,8 @@ public class RyAsset {
         isDone = false;
         allowDelete = false;
         RefCount = 0;
+        destroying = false;
+        loaded = false;
     }
 
     public void Dispose() {
@@ -163,6 +168,7 @@ public class RyAsset {
             return;
         }
         www.Dispose();
+        www = null;
     }
 
 }

@@ -73,6 +73,11 @@ public class AssetTests : EngineTest {
         Assert.False(batch.isError);
         batch.LoadAll();
         Assert.Equal("panel", batch.GetAsset(0).LoadAll()[0].name);
+        // A batch of bundles already loaded completes at once and gives back each reference it took.
+        BatchAsset again = null;
+        manager.LoadBatchAsset(paths, AssetPathType.Type_RunAssets, batchAsset => again = batchAsset);
+        Assert.NotNull(again);
+        Assert.Equal(new[] { 0, 0, 0 }, new[] { batch.GetAsset(0).RefCount, batch.GetAsset(1).RefCount, batch.GetAsset(2).RefCount });
         BatchAsset broken = manager.LoadBatchAsset(new List<string> { "ui", "missing" }, AssetPathType.Type_RunAssets);
         Frames(1);
         Assert.True(broken.isDone);
@@ -83,14 +88,29 @@ public class AssetTests : EngineTest {
     public void ABundleIsUnloadedAfterTheDelayUnlessAskedForAgain() {
         Bundle("once", "object once");
         Bundle("twice", "object twice");
+        Bundle("held", "object held");
         AssetManager manager = Manager();
         RyAsset once = manager.LoadAsset("once", AssetPathType.Type_RunAssets);
         RyAsset twice = manager.LoadAsset("twice", AssetPathType.Type_RunAssets);
+        RyAsset missing = manager.LoadAsset("missing", AssetPathType.Type_RunAssets);
+        BatchAsset held = manager.LoadBatchAsset(new List<string> { "held" }, AssetPathType.Type_RunAssets, batchAsset => batchAsset.refCount = 1);
         Seconds(1.5f);
         Assert.Same(twice, manager.LoadAsset("twice", AssetPathType.Type_RunAssets));
         Seconds(1.5f);
         Assert.False(once.IsDone);
         Assert.True(twice.IsDone);
+        Assert.Null(missing.Error);
+        // A bundle held past the delay is unloaded once it is let go.
+        Assert.True(held.GetAsset(0).IsDone);
+        held.refCount = 0;
+        Seconds(1.5f);
+        Assert.False(held.GetAsset(0).IsDone);
+        // An unloaded bundle that is loaded again is unloaded again.
+        manager.StartCoroutine(once.BeginLoad());
+        Frames(1);
+        Assert.True(once.IsDone);
+        Seconds(2.5f);
+        Assert.False(once.IsDone);
     }
 
     [Fact]
