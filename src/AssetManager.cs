@@ -215,8 +215,7 @@ public class AssetManager : MonoBehaviour {
 
     /*加载批量AB包*/
     public BatchAsset LoadBatchAsset(List<string> paths, AssetPathType pathType, BatchComplete completeFun = null, AssetType assetType = AssetType.Default) {
-        BatchAsset ret = BatchAsset.CreateBatch(paths, pathType, completeFun, assetType);
-        return ret;
+        return BatchAsset.CreateBatch(paths, pathType, completeFun, assetType);
     }
 
     /// <summary>
@@ -338,8 +337,7 @@ public class AssetManager : MonoBehaviour {
 	}
 
     public UnityEngine.Object LoadAssetSpriteSync(string resPath){
-		UnityEngine.Object test = Resources.Load<Sprite>(resPath);
-		return test;
+		return Resources.Load<Sprite>(resPath);
 	}
 	
 	//异步加载图片
