@@ -24,8 +24,7 @@ public class ClientProxy : MonoBehaviour {
     /// </summary>
     private IEnumerator Init() {
         Application.targetFrameRate = 60;
-        // -1 keeps the screen awake.
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		UIManager.instance.pass ();
         yield return StartCoroutine(AssetManager.instance.WaitInit());
         yield return StartLoadVersionAndFileList();
